@@ -1,6 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -11,8 +15,15 @@ namespace SELVODEX.Tests
 {
     // Each test drives the window that the program's own Main shows. They stay in one class, as two
     // windows driven at once crash Mono's X11 driver.
-    public class WindowTests
+    public class WindowTests : IDisposable
     {
+        readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
         [Fact]
         public void StartShowsTheSliderAndFadesBothNames()
         {
@@ -34,6 +45,64 @@ namespace SELVODEX.Tests
             });
         }
 
+        [Fact]
+        public void LoadShowsThePicture()
+        {
+            Bitmap picture = TwoPixels();
+            string file = Write(picture);
+            RunWindow(form =>
+            {
+                Assert.True(Answer(file, Find<Button>(form, "btnLoadImage").PerformClick));
+                Assert.Equal(Pixels(picture), Pixels(Find<PictureBox>(form, "pictureBox").Image));
+            });
+        }
+
+        [Fact]
+        public void SliderScalesEachChannelOfTheLoadedPicture()
+        {
+            Bitmap picture = new Bitmap(1, 1);
+            picture.SetPixel(0, 0, Color.FromArgb(200, 100, 50));
+            string file = Write(picture);
+            RunWindow(form =>
+            {
+                Answer(file, Find<Button>(form, "btnLoadImage").PerformClick);
+                PictureBox shown = Find<PictureBox>(form, "pictureBox");
+                Slide(form, 50);
+                Assert.Equal(new[] { Color.FromArgb(255, 150, 75).ToArgb() }, Pixels(shown.Image));
+                Slide(form, -100);
+                Assert.Equal(new[] { Color.Black.ToArgb() }, Pixels(shown.Image));
+                Slide(form, 0);
+                Assert.Equal(Pixels(picture), Pixels(shown.Image));
+            });
+        }
+
+        [Fact]
+        public void SaveWritesTheAdjustedPicture()
+        {
+            string file = Write(TwoPixels());
+            string saved = Path.Combine(folder, "adjusted.png");
+            RunWindow(form =>
+            {
+                Answer(file, Find<Button>(form, "btnLoadImage").PerformClick);
+                Slide(form, 50);
+                Assert.True(Answer(saved, Find<Button>(form, "btnSaveImage").PerformClick));
+            });
+            Assert.Equal(new[] { Color.FromArgb(255, 150, 75).ToArgb(), Color.FromArgb(15, 30, 45).ToArgb() }, Pixels(new Bitmap(saved)));
+        }
+
+        [Fact]
+        public void SliderAndSaveDoNothingBeforeALoad()
+        {
+            string saved = Path.Combine(folder, "nothing.png");
+            RunWindow(form =>
+            {
+                Slide(form, 50);
+                Assert.Null(Find<PictureBox>(form, "pictureBox").Image);
+                Assert.False(Answer(saved, Find<Button>(form, "btnSaveImage").PerformClick));
+            });
+            Assert.False(File.Exists(saved));
+        }
+
         // Runs Main, does the job in the window that it shows, then closes the window.
         static void RunWindow(Action<Form1> job)
         {
@@ -51,6 +120,59 @@ namespace SELVODEX.Tests
             timer.Dispose();
             if (fault != null)
                 ExceptionDispatchInfo.Capture(fault).Throw();
+        }
+
+        // Answers the file dialog that the click opens as a user would: types the name into it and
+        // presses Enter. Tells whether a dialog opened.
+        static bool Answer(string fileName, Action click)
+        {
+            bool answered = false;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                Form dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(form => form.AcceptButton != null);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                dialog.ActiveControl.Text = fileName;
+                dialog.AcceptButton.PerformClick();
+                answered = true;
+            };
+            timer.Start();
+            click();
+            timer.Dispose();
+            return answered;
+        }
+
+        // Moves the slider and raises its Scroll as the control does.
+        static void Slide(Form1 form, int value)
+        {
+            TrackBar slider = Find<TrackBar>(form, "trackBarBrightness");
+            slider.Value = value;
+            typeof(TrackBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(slider, new object[] { EventArgs.Empty });
+        }
+
+        static Bitmap TwoPixels()
+        {
+            Bitmap picture = new Bitmap(2, 1);
+            picture.SetPixel(0, 0, Color.FromArgb(200, 100, 50));
+            picture.SetPixel(1, 0, Color.FromArgb(10, 20, 30));
+            return picture;
+        }
+
+        string Write(Bitmap picture)
+        {
+            string file = Path.Combine(folder, Path.GetRandomFileName() + ".png");
+            picture.Save(file, ImageFormat.Png);
+            return file;
+        }
+
+        static int[] Pixels(Image image)
+        {
+            Bitmap bitmap = (Bitmap)image;
+            return (from y in Enumerable.Range(0, bitmap.Height)
+                    from x in Enumerable.Range(0, bitmap.Width)
+                    select bitmap.GetPixel(x, y).ToArgb()).ToArray();
         }
 
         static T Find<T>(Form form, string name) where T : Control
