@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Windows.Forms;
 using System.Threading.Tasks;
 
@@ -59,8 +61,9 @@ namespace SELVODEX
 
         private Bitmap AdjustBrightness(Bitmap image, float brightness)
         {
-            // Works on a clone so the source bitmap stays unchanged for later slider moves.
-            Bitmap tempBitmap = (Bitmap)image.Clone();
+            // Works on a 32-bit copy, which SetPixel takes even when the source is a palette picture,
+            // so the source bitmap stays unchanged for later slider moves.
+            Bitmap tempBitmap = new Bitmap(image);
 
             for (int x = 0; x < tempBitmap.Width; x++)
             {
@@ -92,7 +95,10 @@ namespace SELVODEX
             saveFileDialog.Filter = "JPEG Image|*.jpg|PNG Image|*.png|Bitmap Image|*.bmp";
             if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
-                modifiedImage.Save(saveFileDialog.FileName);
+                // Writes the format that the name's extension says: .png PNG, .bmp BMP, else JPEG.
+                string extension = Path.GetExtension(saveFileDialog.FileName).ToLowerInvariant();
+                ImageFormat format = extension == ".png" ? ImageFormat.Png : extension == ".bmp" ? ImageFormat.Bmp : ImageFormat.Jpeg;
+                modifiedImage.Save(saveFileDialog.FileName, format);
             }
         }
 

@@ -60,8 +60,11 @@ namespace SELVODEX.Tests
         [Fact]
         public void SliderScalesEachChannelOfTheLoadedPicture()
         {
-            Bitmap picture = new Bitmap(1, 1);
-            picture.SetPixel(0, 0, Color.FromArgb(200, 100, 50));
+            // A palette picture, which loads back indexed: its one pixel is entry 0, (200, 100, 50).
+            Bitmap picture = new Bitmap(1, 1, PixelFormat.Format8bppIndexed);
+            ColorPalette palette = picture.Palette;
+            palette.Entries[0] = Color.FromArgb(200, 100, 50);
+            picture.Palette = palette;
             string file = Write(picture);
             RunWindow(form =>
             {
@@ -77,17 +80,19 @@ namespace SELVODEX.Tests
         }
 
         [Fact]
-        public void SaveWritesTheAdjustedPicture()
+        public void SaveWritesTheAdjustedPictureInTheTypeOfItsName()
         {
             string file = Write(TwoPixels());
-            string saved = Path.Combine(folder, "adjusted.png");
+            string saved = Path.Combine(folder, "adjusted.png"), jpeg = Path.Combine(folder, "adjusted.jpg");
             RunWindow(form =>
             {
                 Answer(file, Find<Button>(form, "btnLoadImage").PerformClick);
                 Slide(form, 50);
                 Assert.True(Answer(saved, Find<Button>(form, "btnSaveImage").PerformClick));
+                Answer(jpeg, Find<Button>(form, "btnSaveImage").PerformClick);
             });
             Assert.Equal(new[] { Color.FromArgb(255, 150, 75).ToArgb(), Color.FromArgb(15, 30, 45).ToArgb() }, Pixels(new Bitmap(saved)));
+            Assert.Equal(ImageFormat.Jpeg, new Bitmap(jpeg).RawFormat);
         }
 
         [Fact]
