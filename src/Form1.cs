@@ -39,7 +39,11 @@ namespace SELVODEX
             openFileDialog.Filter = "Image Files|*.jpg;*.jpeg;*.png;*.bmp";
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
-                originalImage = new Bitmap(openFileDialog.FileName);
+                // Reads the file into memory, so it is not held open and can be saved over.
+                Bitmap loaded = new Bitmap(new MemoryStream(File.ReadAllBytes(openFileDialog.FileName)));
+                originalImage?.Dispose();
+                modifiedImage?.Dispose();
+                originalImage = loaded;
                 pictureBox.Image = originalImage;
                 modifiedImage = (Bitmap)originalImage.Clone();
             }
@@ -55,6 +59,7 @@ namespace SELVODEX
             float brightness = trackBarBrightness.Value / 100.0f;
             // Always starts from originalImage, so moving the slider back and forth never
             // compounds earlier adjustments.
+            modifiedImage?.Dispose();
             modifiedImage = AdjustBrightness(originalImage, brightness);
             pictureBox.Image = modifiedImage;
         }

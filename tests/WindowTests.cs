@@ -49,11 +49,16 @@ namespace SELVODEX.Tests
         public void LoadShowsThePicture()
         {
             Bitmap picture = TwoPixels();
-            string file = Write(picture);
+            string file = Write(picture), other = Write(new Bitmap(1, 1));
             RunWindow(form =>
             {
+                PictureBox shown = Find<PictureBox>(form, "pictureBox");
                 Assert.True(Answer(file, Find<Button>(form, "btnLoadImage").PerformClick));
-                Assert.Equal(Pixels(picture), Pixels(Find<PictureBox>(form, "pictureBox").Image));
+                Assert.Equal(Pixels(picture), Pixels(shown.Image));
+                // Loading another picture releases the one shown before.
+                Image first = shown.Image;
+                Answer(other, Find<Button>(form, "btnLoadImage").PerformClick);
+                Assert.Throws<ArgumentException>(() => first.Width);
             });
         }
 
