@@ -25,8 +25,8 @@ namespace SELVODEX
             InitializeComponent();
             // Both fades are async void and not awaited, so they run together on the UI thread
             // while the constructor continues.
-            Label1();
-            Label2();
+            FadeLabel1();
+            FadeLabel2();
             trackBarBrightness.Minimum = -100;
             trackBarBrightness.Maximum = 100;
             trackBarBrightness.Value = 0;
@@ -116,7 +116,7 @@ namespace SELVODEX
         }
 
 
-        private async void Label1()
+        private async void FadeLabel1()
         {
             label1.ForeColor = Color.FromArgb(0, 240, 240, 240);
             label1.Text = "HALVORSEN";
@@ -151,7 +151,7 @@ namespace SELVODEX
         }
 
 
-        private async void Label2()
+        private async void FadeLabel2()
         {
             label2.ForeColor = Color.FromArgb(0, 240, 240, 240);
             label2.Text = "TOMAS";
