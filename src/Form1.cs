@@ -33,7 +33,7 @@ namespace SELVODEX
             trackBarBrightness.TickFrequency = 10;
         }
 
-        private void btnLoadImage_Click_1(object sender, EventArgs e)
+        private void btnLoadImage_Click(object sender, EventArgs e)
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = "Image Files|*.jpg;*.jpeg;*.png;*.bmp";
@@ -49,7 +49,7 @@ namespace SELVODEX
             }
         }
 
-        private void trackBarBrightness_Scroll_1(object sender, EventArgs e)
+        private void trackBarBrightness_Scroll(object sender, EventArgs e)
         {
             if (originalImage == null)
                 return;
@@ -89,7 +89,7 @@ namespace SELVODEX
             return tempBitmap;
         }
 
-        private void btnSaveImage_Click_1(object sender, EventArgs e)
+        private void btnSaveImage_Click(object sender, EventArgs e)
         {
             // modifiedImage is set only after an image loads. Saving before any slider move writes
             // an unchanged copy.
@@ -205,7 +205,7 @@ namespace SELVODEX
             btnLoadImage.TabIndex = 0;
             btnLoadImage.Text = "Загрузить";
             btnLoadImage.UseVisualStyleBackColor = false;
-            btnLoadImage.Click += btnLoadImage_Click_1;
+            btnLoadImage.Click += btnLoadImage_Click;
             // 
             // pictureBox
             // 
@@ -223,7 +223,7 @@ namespace SELVODEX
             trackBarBrightness.Name = "trackBarBrightness";
             trackBarBrightness.Size = new Size(598, 45);
             trackBarBrightness.TabIndex = 2;
-            trackBarBrightness.Scroll += trackBarBrightness_Scroll_1;
+            trackBarBrightness.Scroll += trackBarBrightness_Scroll;
             // 
             // btnSaveImage
             // 
@@ -237,7 +237,7 @@ namespace SELVODEX
             btnSaveImage.TabIndex = 3;
             btnSaveImage.Text = "Сохранить";
             btnSaveImage.UseVisualStyleBackColor = false;
-            btnSaveImage.Click += btnSaveImage_Click_1;
+            btnSaveImage.Click += btnSaveImage_Click;
             // 
             // label1
             // 
